@@ -248,15 +248,18 @@ namespace mjControls
 
         private void Initial()
         {
-            if (m_structure == null) { this.Enabled = false; return; }
-            // A null or empty name disables the row before any reflection runs, so GetProperty is
-            // never called with an empty name.
-            if (string.IsNullOrEmpty(m_param_name)) { this.Enabled = false; return; }
-            // Property lookup uses the default binding, so only public instance or static
-            // properties match; the field lookup below also reaches non-public instance fields.
-            // When both a property and a field share the name, the property wins.
-            PropertyInfo pif = m_structure.GetType().GetProperty(m_param_name);
-            FieldInfo fif = m_structure.GetType().GetField(m_param_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            PropertyInfo pif = null;
+            FieldInfo fif = null;
+            // A null object or a null or empty name skips reflection and ends Unknown like a name
+            // that matches nothing, so GetProperty is never called with an empty name.
+            if (m_structure != null && !string.IsNullOrEmpty(m_param_name))
+            {
+                // Property lookup uses the default binding, so only public instance or static
+                // properties match; the field lookup below also reaches non-public instance fields.
+                // When both a property and a field share the name, the property wins.
+                pif = m_structure.GetType().GetProperty(m_param_name);
+                fif = m_structure.GetType().GetField(m_param_name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            }
             if (pif != null)
             {
                 m_param_type = ParamType.Property;
