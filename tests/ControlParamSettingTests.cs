@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using mjControls;
 using Xunit;
 
 namespace mjControls.Tests
@@ -97,6 +96,8 @@ namespace mjControls.Tests
             row.Link(settings, "Short");
             row.Value = "70000";
             row.Apply();
+            row.Value = "abc";
+            row.Apply();
             Assert.Equal(-3, settings.Short);
             Assert.Equal("", ToolTipOf(Box));
             row.Value = "123";
@@ -171,17 +172,6 @@ namespace mjControls.Tests
             var again = new ControlParamSetting();
             again.Link(settings, name);
             Assert.Equal(applied, again.Value);
-        }
-
-        [Fact]
-        public void Apply_TextThatDoesNotParse_WritesNothing()
-        {
-            row.Link(settings, "UShort");
-            row.Value = "-1";
-            row.Apply();
-            row.Value = "abc";
-            row.Apply();
-            Assert.Equal(65535, settings.UShort);
         }
 
         [Fact]
