@@ -264,8 +264,7 @@ namespace mjControls
             {
                 m_param_type = ParamType.Property;
                 // Nullable and plain forms map to the same data type, so a bool? property shows as
-                // a checkbox. A null value makes GetValue fail, and the control keeps its previous
-                // text or check state.
+                // a checkbox. A null value makes GetValue fail, and the editors are cleared.
                 if (pif.PropertyType == typeof(bool) || pif.PropertyType == typeof(bool?))
                     m_param_data_type = ParamDataType.Boolean;
                 else if (pif.PropertyType == typeof(Int16) || pif.PropertyType == typeof(Int16?))
@@ -319,8 +318,8 @@ namespace mjControls
             if (m_param_type != ParamType.Unknown && m_param_data_type != ParamDataType.Unknown)
             {
                 string txt = "";
-                // When the member reads as null or the read throws, the editors keep whatever they
-                // showed before Link was called.
+                // When the member reads as null or the read throws, the editors are cleared, so
+                // Apply cannot write the value that an earlier Link left in them.
                 if (GetValue(out txt))
                 {
                     if (m_param_data_type == ParamDataType.Boolean)
@@ -336,6 +335,11 @@ namespace mjControls
                         TBSetting.Text = txt;
                     }
                 }
+                else
+                {
+                    TBSetting.Text = "";
+                    CBSetting.Checked = false;
+                }
             }
             // An unsupported member type, or a name that matches nothing, disables the whole row
             // and leaves the empty text box visible.
@@ -344,6 +348,7 @@ namespace mjControls
                 this.Enabled = false;
                 CBSetting.Visible = false;
                 TBSetting.Visible = true;
+                TBSetting.Text = "";
             }
             else
             {
@@ -453,6 +458,10 @@ namespace mjControls
                 case ParamDataType.Single:
                     {
                         Single i;
+                        string shown;
+                        // Text still as GetValue shows it keeps the member's own value, which the
+                        // three decimals may have rounded.
+                        if (GetValue(out shown) && shown == value) return (true);
                         if (Single.TryParse(value, out i))
                         {
                             o = (object)i;
@@ -558,14 +567,14 @@ namespace mjControls
                     value = ((UInt64)o).ToString();
                     break;
                 case ParamDataType.Double:
-                    // Double uses the default ToString and the parse in SetValue uses the current
-                    // culture, so the shown text parses back under the same culture.
-                    value = ((Double)o).ToString();
+                    // Double uses the round-trip format and the parse in SetValue uses the current
+                    // culture, so the shown text parses back to the same value under that culture.
+                    value = ((Double)o).ToString("R");
                     break;
                 case ParamDataType.Single:
                     // Single values are shown with three decimals, so 1.23456f appears as "1.235".
-                    // Applying that text writes back 1.235, and the extra precision is lost even
-                    // when the user edits nothing.
+                    // Applying that text unedited keeps 1.23456f (see SetValue); edited text is
+                    // written as typed.
                     value = ((Single)o).ToString("0.000");
                     break;
             }

@@ -68,6 +68,12 @@ namespace mjControls.Tests
             Assert.Equal("42", Box.Text);
             Assert.True(Box.Visible);
             Assert.True(row.Enabled);
+            // A null member shows nothing, so Apply cannot write the earlier member's value.
+            settings.UIntOrNull = null;
+            row.Link(settings, "UIntOrNull");
+            Assert.Equal("", Box.Text);
+            row.Apply();
+            Assert.Null(settings.UIntOrNull);
         }
 
         [Fact]
@@ -84,6 +90,7 @@ namespace mjControls.Tests
         [InlineData("Name")]
         public void Job4_LinkToNothingOrOtherType_DisablesRowWithEmptyTextBox(string name)
         {
+            row.Link(settings, "Short");
             row.Link(settings, name);
             Assert.False(row.Enabled);
             Assert.True(Box.Visible);
@@ -104,6 +111,15 @@ namespace mjControls.Tests
             row.Apply();
             Assert.Equal(123, settings.Short);
             Assert.Equal("123", ToolTipOf(Box));
+            // Unedited text writes back the member's own value, not a rounded one.
+            settings.Ratio = 1.0 / 3;
+            row.Link(settings, "Ratio");
+            row.Apply();
+            Assert.Equal(1.0 / 3, settings.Ratio);
+            settings.Gain = 0.0001f;
+            row.Link(settings, "Gain");
+            row.Apply();
+            Assert.Equal(0.0001f, settings.Gain);
         }
 
         [Fact]
