@@ -388,7 +388,7 @@ namespace mjControls
                         bool b;
                         if (bool.TryParse(value, out b))
                         {
-                            o = (object)b;
+                            o = b;
                         }
                         break;
                     }
@@ -397,7 +397,7 @@ namespace mjControls
                         Int16 i;
                         if (Int16.TryParse(value, out i))
                         {
-                            o = (object)i;
+                            o = i;
                         }
                         break;
                     }
@@ -406,7 +406,7 @@ namespace mjControls
                         Int32 i;
                         if (Int32.TryParse(value, out i))
                         {
-                            o = (object)i;
+                            o = i;
                         }
                         break;
                     }
@@ -415,7 +415,7 @@ namespace mjControls
                         Int64 i;
                         if (Int64.TryParse(value, out i))
                         {
-                            o = (object)i;
+                            o = i;
                         }
                         break;
                     }
@@ -424,7 +424,7 @@ namespace mjControls
                         UInt16 i;
                         if (UInt16.TryParse(value, out i))
                         {
-                            o = (object)i;
+                            o = i;
                         }
                         break;
                     }
@@ -433,7 +433,7 @@ namespace mjControls
                         UInt32 i;
                         if (UInt32.TryParse(value, out i))
                         {
-                            o = (object)i;
+                            o = i;
                         }
                         break;
                     }
@@ -442,7 +442,7 @@ namespace mjControls
                         UInt64 i;
                         if (UInt64.TryParse(value, out i))
                         {
-                            o = (object)i;
+                            o = i;
                         }
                         break;
                     }
@@ -451,7 +451,7 @@ namespace mjControls
                         Double i;
                         if (Double.TryParse(value, out i))
                         {
-                            o = (object)i;
+                            o = i;
                         }
                         break;
                     }
@@ -464,7 +464,7 @@ namespace mjControls
                         if (GetValue(out shown) && shown == value) return (true);
                         if (Single.TryParse(value, out i))
                         {
-                            o = (object)i;
+                            o = i;
                         }
                         break;
                     }
@@ -476,8 +476,7 @@ namespace mjControls
             bool b_ok = false;
             if (m_param_type == ParamType.Property)
             {
-                PropertyInfo pif = null;
-                pif = m_structure.GetType().GetProperty(m_param_name);
+                PropertyInfo pif = m_structure.GetType().GetProperty(m_param_name);
                 if (pif != null)
                 {
                     try
