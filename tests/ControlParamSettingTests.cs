@@ -51,7 +51,7 @@ namespace mjControls.Tests
         }
 
         [Fact]
-        public void Job1_ShowRow_TitleAndUnitShowBesideTheEditor()
+        public void ShowRow_TitleAndUnitShowBesideTheEditor()
         {
             row.Title = "Speed";
             row.Unit = "mm/s";
@@ -62,7 +62,7 @@ namespace mjControls.Tests
         }
 
         [Fact]
-        public void Job2_LinkToNumber_ShowsValueAndEnablesRow()
+        public void LinkToNumber_ShowsValueAndEnablesRow()
         {
             row.Link(settings, "hidden");
             Assert.Equal("42", Box.Text);
@@ -77,7 +77,7 @@ namespace mjControls.Tests
         }
 
         [Fact]
-        public void Job3_LinkToBool_ShowsCheckboxAndHidesTextBox()
+        public void LinkToBool_ShowsCheckboxAndHidesTextBox()
         {
             row.Link(settings, "Active");
             Assert.True(Check.Checked);
@@ -88,7 +88,7 @@ namespace mjControls.Tests
         [Theory]
         [InlineData("NoSuchMember")]
         [InlineData("Name")]
-        public void Job4_LinkToNothingOrOtherType_DisablesRowWithEmptyTextBox(string name)
+        public void LinkToNothingOrOtherType_DisablesRowWithEmptyTextBox(string name)
         {
             row.Link(settings, "Short");
             row.Link(settings, name);
@@ -98,7 +98,7 @@ namespace mjControls.Tests
         }
 
         [Fact]
-        public void Job5_Apply_WritesParsedTextAndSkipsOverflow()
+        public void Apply_WritesParsedTextAndSkipsOverflow()
         {
             row.Link(settings, "Short");
             row.Value = "70000";
@@ -123,7 +123,7 @@ namespace mjControls.Tests
         }
 
         [Fact]
-        public void Job6_Value_WritesOnlyTheEditorAndBoolTakesOnlyTrueOrFalse()
+        public void Value_WritesOnlyTheEditorAndBoolTakesOnlyTrueOrFalse()
         {
             row.Link(settings, "Ratio");
             row.Value = "9.5";
@@ -138,7 +138,7 @@ namespace mjControls.Tests
         }
 
         [Fact]
-        public void Job7_Unlink_LeavesRowUnboundClearedAndDisabled()
+        public void Unlink_LeavesRowUnboundClearedAndDisabled()
         {
             row.Link(settings, "Flag");
             changes = 0;
@@ -152,7 +152,7 @@ namespace mjControls.Tests
         }
 
         [Fact]
-        public void Job8_ValueChanged_RaisedOnEditsAndLinks()
+        public void ValueChanged_RaisedOnEditsAndLinks()
         {
             row.Link(settings, "Active");
             Assert.True(changes > 0);
